@@ -11,10 +11,8 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Portal;
 using Microsoft.SharePoint.Portal.SiteData;
 using Microsoft.SharePoint.Portal.Topology;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Portal.WebControls;
 
 namespace NorvaRex.SharePoint.WebControls
 {

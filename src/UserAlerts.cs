@@ -8,10 +8,8 @@ using Microsoft.SharePoint.Portal.UserProfiles;
 using Microsoft.SharePoint.Portal.Alerts;
 using Microsoft.SharePoint.Portal;
 using Microsoft.SharePoint.Portal.SiteData;
-using Microsoft.SharePoint.Portal.WebControls;
 using Microsoft.SharePoint;
 using System.Collections;
-using Microsoft.SharePoint.Administration;
 using System.Diagnostics;
 using System.Data;
 
