@@ -187,6 +187,7 @@ namespace NorvaRex.SharePoint.WebControls
             #endregion
 
             alertList = new ListBox();
+            alertList.ID = "alertList";
             alertList.EnableViewState = true;
             alertList.CssClass = "select";
             alertList.Width = new Unit("100%");
@@ -213,6 +214,7 @@ namespace NorvaRex.SharePoint.WebControls
 
             #region User
             usersList = new ListBox();
+            usersList.ID = "usersList";
             usersList.EnableViewState = true;
             usersList.CssClass = "select";
             usersList.Width = new Unit("100%");
@@ -262,6 +264,7 @@ namespace NorvaRex.SharePoint.WebControls
             //Alert frequency section
 
             alertFrequencyImmediately = new RadioButton();
+            alertFrequencyImmediately.ID = "alertFrequencyImmediately";
             alertFrequencyImmediately.Text = "Immediately";
             alertFrequencyImmediately.AutoPostBack = false;
             alertFrequencyImmediately.Checked = true;
@@ -269,12 +272,14 @@ namespace NorvaRex.SharePoint.WebControls
             Controls.Add(alertFrequencyImmediately);
 
             alertFrequencyDaily = new RadioButton();
+            alertFrequencyDaily.ID = "alertFrequencyDaily";
             alertFrequencyDaily.Text = "Daily";
             alertFrequencyDaily.AutoPostBack = false;
             alertFrequencyDaily.CssClass = "ms-radiotext";
             Controls.Add(alertFrequencyDaily);
 
             alertFrequencyWeekly = new RadioButton();
+            alertFrequencyWeekly.ID = "alertFrequencyWeekly";
             alertFrequencyWeekly.Text = "Weekly";
             alertFrequencyWeekly.AutoPostBack = false;
             alertFrequencyWeekly.CssClass = "ms-radiotext";
