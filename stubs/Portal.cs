@@ -18,7 +18,6 @@ namespace Microsoft.SharePoint.Portal
 
         internal Uri Url;
         internal Area Home;
-        internal PortalSite Site;
         internal Dictionary<string, UserProfile> Profiles =
             new Dictionary<string, UserProfile>(StringComparer.OrdinalIgnoreCase);
 
@@ -44,7 +43,6 @@ namespace Microsoft.SharePoint.Portal
             XmlElement root = doc.DocumentElement;
             PortalContext portal = new PortalContext();
             portal.Url = new Uri(root.GetAttribute("url"));
-            portal.Site = new PortalSite { Context = portal };
 
             SPRoleCollection roles = new SPRoleCollection();
             foreach (XmlElement group in root.SelectNodes("group"))
@@ -101,7 +99,7 @@ namespace Microsoft.SharePoint.Portal.Topology
         // The portals this server knows, by address: the one that the setting names.
         public Dictionary<Uri, PortalSite> PortalSites { get; } = new Dictionary<Uri, PortalSite>
         {
-            { PortalContext.Current.Url, PortalContext.Current.Site }
+            { PortalContext.Current.Url, new PortalSite { Context = PortalContext.Current } }
         };
     }
 }
