@@ -94,7 +94,8 @@ namespace NorvaRex.SharePoint.WebControls
 
             Area root = AreaManager.GetArea(serverContext, SystemAreaGuid);
 
-            SPUserCollection userCollection = root.Web.AllUsers;
+            SPWeb rootWeb = root.Web;
+            SPUserCollection userCollection = rootWeb.AllUsers;
             // Profiles come from the context resolved from the address, not the current request.
             UserProfileManager profileManager = new UserProfileManager(serverContext);
             DataTable dt = new DataTable();
@@ -136,6 +137,7 @@ namespace NorvaRex.SharePoint.WebControls
                 {
                 }
             }
+            rootWeb.Dispose();
             return dt;
 
         }

@@ -41,6 +41,8 @@ namespace NorvaRex.SharePoint.WebControls
         private ArrayList areaCollection;
         private Microsoft.SharePoint.Portal.SiteData.Area areaSelectionne;
         private Microsoft.SharePoint.Portal.SiteData.Area homeArea;
+        private SPWeb webSelectionne;
+        private SPWeb homeWeb;
         private DataTable alertTable;
 
         protected override void RenderWebPart(HtmlTextWriter output)
@@ -155,7 +157,7 @@ namespace NorvaRex.SharePoint.WebControls
 
             if (alertTable == null)
             {
-                alertTable = AlertManager.ChargementLists(homeArea.Web);
+                alertTable = AlertManager.ChargementLists(homeWeb);
             }
 
             for (int i = 0; i < areaCollection.Count; i++)
@@ -163,11 +165,14 @@ namespace NorvaRex.SharePoint.WebControls
                 Microsoft.SharePoint.Portal.SiteData.Area tmpArea = (Microsoft.SharePoint.Portal.SiteData.Area)areaCollection[i];
                 string tmpAreaName = (string)areaNames[i];
 
-                if (tmpArea.Web != null && tmpArea.Web.Lists.Count > 0)
+                SPWeb tmpWeb = tmpArea.Web;
+                if (tmpWeb != null && tmpWeb.Lists.Count > 0)
                 {
                     ListItem areaItem = new ListItem(tmpAreaName, tmpArea.ID.ToString());
                     areaList.Items.Add(areaItem);
                 }
+                if (tmpWeb != null)
+                    tmpWeb.Dispose();
             }
 
             areaList.SelectedIndexChanged += new EventHandler(area_SelectedIndexChanged);
@@ -203,7 +208,7 @@ namespace NorvaRex.SharePoint.WebControls
             roleList.CssClass = "select";
             roleList.Width = new Unit("100%");
             roleList.AutoPostBack = true;
-            foreach (SPRole role in homeArea.Web.Roles)
+            foreach (SPRole role in homeWeb.Roles)
             {
                 ListItem roleItem = new ListItem(role.Name + " - " + role.Description, role.Name);
                 roleList.Items.Add(roleItem);
@@ -294,6 +299,15 @@ namespace NorvaRex.SharePoint.WebControls
             DisplaySelectedRole();
         }
 
+        public override void Dispose()
+        {
+            if (homeWeb != null)
+                homeWeb.Dispose();
+            if (webSelectionne != null)
+                webSelectionne.Dispose();
+            base.Dispose();
+        }
+
         #region onSelect
         private void area_SelectedIndexChanged(object sender, System.EventArgs e)
         {
@@ -346,7 +360,7 @@ namespace NorvaRex.SharePoint.WebControls
 
                     string tmpText = usersList.SelectedItem.Text + " - "+ alert.Name;
                     alertList.Items.Add(new ListItem(tmpText, alert.ID.ToString()));
-                    alertTable = AlertManager.ChargementLists(homeArea.Web);
+                    alertTable = AlertManager.ChargementLists(homeWeb);
                 }
             }
 
@@ -381,7 +395,7 @@ namespace NorvaRex.SharePoint.WebControls
                         profile.Alerts.DeleteAlert(idAlert);
                         alertList.Items.Remove(alertList.SelectedItem);
                     }
-                    alertTable = AlertManager.ChargementLists(homeArea.Web);
+                    alertTable = AlertManager.ChargementLists(homeWeb);
                 }
                 catch
                 {
@@ -414,14 +428,14 @@ namespace NorvaRex.SharePoint.WebControls
                 }
             }
             
-            alertTable = AlertManager.ChargementLists(homeArea.Web);
+            alertTable = AlertManager.ChargementLists(homeWeb);
         }
 
         private void addAllAlerts_Click(object sender, System.EventArgs e)
         {
 
           
-            SPRole role = homeArea.Web.Roles[roleList.SelectedItem.Value];
+            SPRole role = homeWeb.Roles[roleList.SelectedItem.Value];
 
             
             
@@ -433,7 +447,7 @@ namespace NorvaRex.SharePoint.WebControls
                 }
                 else
                 {
-                    foreach (SPUser user in homeArea.Web.Users)
+                    foreach (SPUser user in homeWeb.Users)
                     {
                         foreach (SPRole role2 in user.Roles)
                         {
@@ -465,7 +479,7 @@ namespace NorvaRex.SharePoint.WebControls
 
                         }
                     }
-                    alertTable = AlertManager.ChargementLists(homeArea.Web);
+                    alertTable = AlertManager.ChargementLists(homeWeb);
                 }
          }
 
@@ -513,7 +527,7 @@ namespace NorvaRex.SharePoint.WebControls
             listList.Items.Clear();
             status.Text = "";
             GetSelectedArea();
-            SPWeb web = areaSelectionne.Web;
+            SPWeb web = webSelectionne;
             if (areaSelectionne != null)
             {
 
@@ -538,7 +552,7 @@ namespace NorvaRex.SharePoint.WebControls
 
         private void DisplaySelectedList()
         {
-            SPWeb web = areaSelectionne.Web;
+            SPWeb web = webSelectionne;
             this.status.Text = "";
 
             alertList.Items.Clear();
@@ -575,9 +589,9 @@ namespace NorvaRex.SharePoint.WebControls
         private void DisplaySelectedRole()
         {
             usersList.Items.Clear();
-            SPRole role = homeArea.Web.Roles[roleList.SelectedItem.Value];
+            SPRole role = homeWeb.Roles[roleList.SelectedItem.Value];
 
-            foreach (SPUser user in homeArea.Web.Users)
+            foreach (SPUser user in homeWeb.Users)
             {
 
                 foreach (SPRole role2 in user.Roles)
@@ -599,6 +613,7 @@ namespace NorvaRex.SharePoint.WebControls
             //récupéré la racine des zones
             Guid systemAreaGuid = AreaManager.GetSystemAreaGuid(PortalContext.Current, Microsoft.SharePoint.Portal.SiteData.SystemArea.Home);
             homeArea = AreaManager.GetArea(PortalContext.Current, systemAreaGuid);
+            homeWeb = homeArea.Web;
 
             //début du chargement des zones enfants
             ArrayList areaCollection = new ArrayList();
@@ -625,7 +640,10 @@ namespace NorvaRex.SharePoint.WebControls
             }
 
             else areaSelectionne = (Microsoft.SharePoint.Portal.SiteData.Area)areaCollection[0];
-            areaSelectionne.Web.Site.CatchAccessDeniedException = false;
+            if (webSelectionne != null)
+                webSelectionne.Dispose();
+            webSelectionne = areaSelectionne.Web;
+            webSelectionne.Site.CatchAccessDeniedException = false;
         }
 
         private Alert creerAlerte(UserProfile profile, string login)
@@ -638,7 +656,7 @@ namespace NorvaRex.SharePoint.WebControls
 
             
 
-            SPWeb web = areaSelectionne.Web;
+            SPWeb web = webSelectionne;
             alert.ObjectUrl = web.Url;
 
             alert.Query = "( ((\"urn:schemas-microsoft-com:sharepoint:portal:objectid\" = '{" + listList.SelectedValue +
@@ -662,7 +680,7 @@ namespace NorvaRex.SharePoint.WebControls
         private string recuperationEmail(string login)
         {
             string email;
-            SPUser user = homeArea.Web.SiteUsers[login];
+            SPUser user = homeWeb.SiteUsers[login];
             if (user != null)
                 email = user.Email;
             else

@@ -69,9 +69,9 @@ namespace Microsoft.SharePoint.Portal
         private static Area LoadArea(XmlElement element, string url, SPWeb shared)
         {
             Area area = new Area { ID = Guid.NewGuid(), Title = element.GetAttribute("title") };
-            area.Web = new SPWeb { Url = url, Site = shared.Site, AllUsers = shared.AllUsers, Roles = shared.Roles };
+            area.SiteWeb = new SPWeb { Url = url, Site = shared.Site, AllUsers = shared.AllUsers, Roles = shared.Roles };
             foreach (XmlElement list in element.SelectNodes("list"))
-                area.Web.Lists.Add(new SPList { ID = Guid.NewGuid(), Title = list.GetAttribute("title") });
+                area.SiteWeb.Lists.Add(new SPList { ID = Guid.NewGuid(), Title = list.GetAttribute("title") });
             foreach (XmlElement child in element.SelectNodes("area"))
                 area.Areas.Add(LoadArea(child, url + "/" + Uri.EscapeDataString(child.GetAttribute("title")), shared));
             return area;
@@ -115,7 +115,9 @@ namespace Microsoft.SharePoint.Portal.SiteData
     {
         public Guid ID { get; internal set; }
         public string Title { get; internal set; }
-        public SPWeb Web { get; internal set; }
+        internal SPWeb SiteWeb;
+        // Like the server, each access opens the area's web anew, and the caller disposes it.
+        public SPWeb Web { get { return SiteWeb.Open(); } }
         public AreaCollection Areas { get; } = new AreaCollection();
 
         internal Area Find(Guid id)

@@ -14,8 +14,12 @@ namespace Microsoft.SharePoint
         public bool CatchAccessDeniedException { get; set; }
     }
 
-    public class SPWeb
+    public class SPWeb : IDisposable
     {
+        // Webs opened and not yet disposed, across the process.
+        internal static int Opened;
+        private bool open;
+
         public string Url { get; internal set; }
         public SPSite Site { get; internal set; }
         public SPListCollection Lists { get; } = new SPListCollection();
@@ -24,6 +28,21 @@ namespace Microsoft.SharePoint
         public SPUserCollection Users { get { return AllUsers; } }
         public SPUserCollection SiteUsers { get { return AllUsers; } }
         public SPRoleCollection Roles { get; internal set; }
+
+        internal SPWeb Open()
+        {
+            SPWeb web = (SPWeb)MemberwiseClone();
+            web.open = true;
+            System.Threading.Interlocked.Increment(ref Opened);
+            return web;
+        }
+
+        public void Dispose()
+        {
+            if (open)
+                System.Threading.Interlocked.Decrement(ref Opened);
+            open = false;
+        }
     }
 
     public class SPList
@@ -70,10 +89,11 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class SPControl
     {
-        // The stand-in serves one portal, so every request's web is that portal's home web.
+        // The stand-in serves one portal, so every request's web is that portal's home web, which
+        // the request owns.
         public static SPWeb GetContextWeb(HttpContext context)
         {
-            return PortalContext.Current.Home.Web;
+            return PortalContext.Current.Home.SiteWeb;
         }
     }
 }

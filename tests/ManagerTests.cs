@@ -40,9 +40,11 @@ namespace NorvaRex.SharePoint.WebControls.Tests
         public void ChargementListsFindsThePortalByItsAddress()
         {
             AddAlert("EXAMPLE\\chloe", "Events");
+            int openWebs = OpenWebs;
 
             DataTable table = AlertManager.ChargementLists("http://intranet.example/");
 
+            Assert.Equal(openWebs, OpenWebs);
             Assert.Equal("EXAMPLE\\chloe", Assert.Single(table.Rows.Cast<DataRow>())["login"]);
             Assert.Throws<UriFormatException>(() => AlertManager.ChargementLists("intranet"));
         }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Reflection;
 using System.Web;
+using Microsoft.SharePoint;
 using Microsoft.SharePoint.Portal;
 using Microsoft.SharePoint.Portal.Alerts;
 using Microsoft.SharePoint.Portal.SiteData;
@@ -27,6 +28,12 @@ namespace NorvaRex.SharePoint.WebControls.Tests
         protected static Area Home
         {
             get { return AreaManager.GetArea(PortalContext.Current, AreaManager.GetSystemAreaGuid(PortalContext.Current, SystemArea.Home)); }
+        }
+
+        // Webs that were opened and not disposed.
+        protected static int OpenWebs
+        {
+            get { return (int)typeof(SPWeb).GetField("Opened", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
 
         protected static UserProfileManager Profiles

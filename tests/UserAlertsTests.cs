@@ -64,6 +64,8 @@ namespace NorvaRex.SharePoint.WebControls.Tests
         [Fact]
         public void AddsAnAlertOnTheChosenListForTheSelectedUser()
         {
+            int openWebs = OpenWebs;
+            Open();
             Choose(Areas, "Home > Topics > Human Resources");
             Choose(Lists, "Policies");
             Choose(Groups, "Contributor");
@@ -85,6 +87,10 @@ namespace NorvaRex.SharePoint.WebControls.Tests
 
             Choose(Lists, "Job Offers");
             Assert.Empty(Shown(Alerts));
+
+            // The page disposes the part at the end of the request: every web it opened is released.
+            part.Dispose();
+            Assert.Equal(openWebs, OpenWebs);
         }
 
         [Fact]
