@@ -420,7 +420,7 @@ namespace NorvaRex.SharePoint.WebControls
                     UserProfile profile = upm.GetUserProfile(tmpRow["login"].ToString());
                     int idAlert = int.Parse(tmpRow["idAlert"].ToString());
                     profile.Alerts.DeleteAlert(idAlert);
-                    alertList.Items.Clear();
+                    alertList.Items.Remove(alertList.Items.FindByValue(idAlert.ToString()));
                 }
                 catch
                 {
