@@ -12,7 +12,6 @@ using Microsoft.SharePoint.Portal;
 using Microsoft.SharePoint.Portal.SiteData;
 using Microsoft.SharePoint.Portal.Topology;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.WebControls;
 
 namespace NorvaRex.SharePoint.WebControls
 {

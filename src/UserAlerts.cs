@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.WebControls;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using Microsoft.SharePoint.Portal.UserProfiles;
@@ -47,7 +46,6 @@ namespace NorvaRex.SharePoint.WebControls
 
         protected override void RenderWebPart(HtmlTextWriter output)
         {
-            SPWeb web = Microsoft.SharePoint.WebControls.SPControl.GetContextWeb(Context);
             output.WriteLine("<table width='100%'>");
                 output.WriteLine("<tr>");
                     output.WriteLine("<td>");
@@ -121,7 +119,6 @@ namespace NorvaRex.SharePoint.WebControls
         protected override void CreateChildControls()
         {
             base.CreateChildControls();
-            SPWeb web = Microsoft.SharePoint.WebControls.SPControl.GetContextWeb(Context);
 
             #region RIGHT
             #region status
@@ -667,8 +664,6 @@ namespace NorvaRex.SharePoint.WebControls
             EmailChannelSettings email = new EmailChannelSettings();
             email.Frequency = GetSelectedFrequency();
             email.Address = recuperationEmail(login);
-
-            PortalChannelSettings portal = new PortalChannelSettings();
 
             alert.DeliveryChannels.Add(email);
             alert.Commit();

@@ -3,9 +3,7 @@
 // from the portal description file that PortalContext loads.
 using System;
 using System.Collections.Generic;
-using System.Web;
 using System.Web.UI;
-using Microsoft.SharePoint.Portal;
 
 namespace Microsoft.SharePoint
 {
@@ -81,19 +79,6 @@ namespace Microsoft.SharePoint
         public SPUser this[string loginName]
         {
             get { return Find(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase)); }
-        }
-    }
-}
-
-namespace Microsoft.SharePoint.WebControls
-{
-    public class SPControl
-    {
-        // The stand-in serves one portal, so every request's web is that portal's home web, which
-        // the request owns.
-        public static SPWeb GetContextWeb(HttpContext context)
-        {
-            return PortalContext.Current.Home.SiteWeb;
         }
     }
 }

@@ -126,10 +126,6 @@ namespace Microsoft.SharePoint.Portal.Alerts
         public string Address { get; set; }
     }
 
-    public class PortalChannelSettings
-    {
-    }
-
     public class RankAlertForUserOverQuotaException : Exception
     {
     }
