@@ -524,14 +524,13 @@ namespace NorvaRex.SharePoint.WebControls
             listList.Items.Clear();
             status.Text = "";
             GetSelectedArea();
-            SPWeb web = webSelectionne;
             if (areaSelectionne != null)
             {
 
 
                 try
                 {
-                    foreach (SPList list in web.Lists)
+                    foreach (SPList list in webSelectionne.Lists)
                     {
 
                         ListItem tmp = new ListItem(list.Title, list.ID.ToString());
@@ -549,7 +548,6 @@ namespace NorvaRex.SharePoint.WebControls
 
         private void DisplaySelectedList()
         {
-            SPWeb web = webSelectionne;
             this.status.Text = "";
 
             alertList.Items.Clear();
@@ -561,7 +559,7 @@ namespace NorvaRex.SharePoint.WebControls
 
                 if (listList.SelectedItem != null)
                 {
-                    list = web.Lists[new Guid(listList.SelectedItem.Value)];
+                    list = webSelectionne.Lists[new Guid(listList.SelectedItem.Value)];
                     DataRow[] selectRows = alertTable.Select("idList = '" + list.ID.ToString() + "'");
                     foreach (DataRow tmpRow in selectRows)
                     {
@@ -629,8 +627,7 @@ namespace NorvaRex.SharePoint.WebControls
             {
 
                 
-                string str = areaList.SelectedValue;
-                Guid guidArea = new Guid(str);
+                Guid guidArea = new Guid(areaList.SelectedValue);
                 areaSelectionne = AreaManager.GetArea(PortalContext.Current, guidArea);
                 this.Context.Trace.Write(guidArea.ToString());
 
@@ -653,8 +650,7 @@ namespace NorvaRex.SharePoint.WebControls
 
             
 
-            SPWeb web = webSelectionne;
-            alert.ObjectUrl = web.Url;
+            alert.ObjectUrl = webSelectionne.Url;
 
             alert.Query = "( ((\"urn:schemas-microsoft-com:sharepoint:portal:objectid\" = '{" + listList.SelectedValue +
                 "}') AND (\"DAV:contentclass\" LIKE 'STS[_]List%') OR (\"urn:schemas-microsoft-com:office:office#ows_ListID\" = '{" + listList.SelectedValue +
