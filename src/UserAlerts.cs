@@ -446,11 +446,11 @@ namespace NorvaRex.SharePoint.WebControls
                 {
                     foreach (SPUser user in homeWeb.Users)
                     {
-                        foreach (SPRole role2 in user.Roles)
+                        foreach (SPRole userRole in user.Roles)
                         {
                             try
                             {
-                                if (role2.ID == role.ID)
+                                if (userRole.ID == role.ID)
                                 {
                                     //crete user if necesseary
                                     UserProfile profile;
@@ -533,8 +533,8 @@ namespace NorvaRex.SharePoint.WebControls
                     foreach (SPList list in webSelectionne.Lists)
                     {
 
-                        ListItem tmp = new ListItem(list.Title, list.ID.ToString());
-                        listList.Items.Add(tmp);
+                        ListItem listItem = new ListItem(list.Title, list.ID.ToString());
+                        listList.Items.Add(listItem);
                     }
                 }
                 catch (Exception ex)
@@ -589,9 +589,9 @@ namespace NorvaRex.SharePoint.WebControls
             foreach (SPUser user in homeWeb.Users)
             {
 
-                foreach (SPRole role2 in user.Roles)
+                foreach (SPRole userRole in user.Roles)
                 {
-                    if (role2.ID == role.ID)
+                    if (userRole.ID == role.ID)
                     {
                         if (user.Name != null && !user.Name.Equals(""))
                             usersList.Items.Add(new ListItem(user.Name, user.LoginName));
